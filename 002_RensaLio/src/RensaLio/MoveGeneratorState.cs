@@ -1,0 +1,30 @@
+namespace RensaLio
+{
+    public enum MoveGeneratorState
+    {
+        START_ALPHA_BETA,
+        HASH_MOVE,
+        GENERATE_CAPTURES,
+        NEXT_WINNING_CAPTURE,
+        KILLER_ONE,
+        KILLER_TWO,
+        GENERATE_NON_CAPTURES,
+        NEXT_NON_CAPTURE,
+        NEXT_LOSING_CAPTURE,
+        Q_START,
+        Q_GENERATE_CAPTURES,
+        Q_NEXT_CAPTURE,
+        EVADE_HASH_MOVE,
+        EVADE_GENERATE,
+        EVADE_NEXT_MOVE,
+        EVADE_GENERATE_BLOCKING,
+        EVADE_NEXT_BLOCKING_MOVE,
+        Q_EVADE_GENERATE,
+        Q_EVADE_NEXT_MOVE,
+        Q_EVADE_GENERATE_BLOCKING,
+        Q_EVADE_NEXT_BLOCKING_MOVE,
+        Q_GENERATE_CHECKING_MOVES,
+        Q_NEXT_CHECKING_MOVE,
+        END
+    }
+}
