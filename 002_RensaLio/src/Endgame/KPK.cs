@@ -70,9 +70,9 @@ namespace RensaLio
                 if (Recognisers.distance(bk, bp) == 1 && Recognisers.distance(wk, bp) > 1)
                     return DRAW;
 
-                ulong wmoves = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][wk];
-                ulong pawn_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)Players.White][bp];
-                ulong bmoves = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][bk];
+                ulong wmoves = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][wk];
+                ulong pawn_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)ChessColor.WHITE][bp];
+                ulong bmoves = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][bk];
 
                 if (((wmoves | pawn_captures) & bmoves) == bmoves)
                 {
@@ -81,7 +81,7 @@ namespace RensaLio
             }
             else // white to move
             {
-                ulong pawn_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)Players.White][bp];
+                ulong pawn_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)ChessColor.WHITE][bp];
                 ulong sq_bk = BitBoard.SQUARES_ULONG[bk];
 
                 if ((pawn_captures & sq_bk) != 0UL)
@@ -89,9 +89,9 @@ namespace RensaLio
                     return ILLEGAL;
                 }
 
-                ulong wmoves = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][wk];
+                ulong wmoves = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][wk];
                 ulong sq_bp = BitBoard.SQUARES_ULONG[bp];
-                ulong bmoves = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][bk];
+                ulong bmoves = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][bk];
 
                 if (((bmoves | sq_bp) & wmoves) == wmoves)
                 {
@@ -111,8 +111,8 @@ namespace RensaLio
             int num = 0;
 
 
-            ulong mov = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][wk];
-            ulong forbidden = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][bk];
+            ulong mov = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][wk];
+            ulong forbidden = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][bk];
             mov = (mov & ~forbidden); // can't move to the opponents moves
             mov = (mov & ~BitBoard.SQUARES_ULONG[bp]); // kings can't capture pieces
 
@@ -157,9 +157,9 @@ namespace RensaLio
             int num = 0;
 
 
-            ulong forbidden = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][wk];
-            ulong mov = BitBoard.UNHINDERED_MOVES[(int)Pieces.King][bk];
-            ulong fb_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)Players.White][bp];
+            ulong forbidden = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][wk];
+            ulong mov = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][bk];
+            ulong fb_captures = BitBoard.UNHINDERED_PAWN_CAPTURES[(int)ChessColor.WHITE][bp];
             mov = (mov & ~forbidden); // can't move to the opponents moves
             mov = (mov & ~fb_captures); // can't move to a square dominated by opponents pawn
 

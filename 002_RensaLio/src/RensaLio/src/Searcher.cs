@@ -640,7 +640,7 @@ namespace RensaLio
             if (half_move_count >= 100)
                 return half_move_count != 100 || !tree[index].IsMate();
 
-            if (tree[index].ply < 4)
+            if (tree[index].Ply < 4)
             {
                 if (half_move_count < 8)
                     return false;
