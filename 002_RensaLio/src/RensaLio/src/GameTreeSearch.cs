@@ -19,7 +19,26 @@ namespace RensaLio
                 SelDepth = Ply;
         }
 
+        /// <summary>
+        /// The search of this node. A RenriroException (time up, stop) unwinds it with every move taken back,
+        /// the root's move too, so that the board is left as the root had it.
+        /// </summary>
         public int AlphaBeta(int depth, int ext, int alpha, int beta)
+        {
+            if (Ply != 1)
+                return Search(depth, ext, alpha, beta);
+            try
+            {
+                return Search(depth, ext, alpha, beta);
+            }
+            catch (RenriroException)
+            {
+                Previous.UnmakeMove(Previous.move);
+                throw;
+            }
+        }
+
+        private int Search(int depth, int ext, int alpha, int beta)
         {
             if (Ply == 1 && pv.GetBestMove() == 0)
                 pv.UpdatePV(Previous.move, 0); // a legal move to answer with should the first one be stopped
@@ -55,7 +74,6 @@ namespace RensaLio
                 MakeMove(NULL_MOVE, true);
                 Next.expect_cut = !expect_cut;
                 score = -Next.AlphaBeta(depth - (depth > 6 ? 4 : 3), ext, -beta, -beta + 1);
-                UnmakeMove(NULL_MOVE);
                 if (score >= beta)
                     return beta;
             }
@@ -79,15 +97,21 @@ namespace RensaLio
                     new_ext--;
                 }
                 Next.expect_cut = pv_node ? legal > 1 : !expect_cut;
-                if (legal == 1)
-                    score = -Next.AlphaBeta(new_depth, new_ext, -beta, -alpha);
-                else
+                try
                 {
-                    score = -Next.AlphaBeta(new_depth, new_ext, -alpha - 1, -alpha);
-                    if (score > alpha && score < beta)
+                    if (legal == 1)
                         score = -Next.AlphaBeta(new_depth, new_ext, -beta, -alpha);
+                    else
+                    {
+                        score = -Next.AlphaBeta(new_depth, new_ext, -alpha - 1, -alpha);
+                        if (score > alpha && score < beta)
+                            score = -Next.AlphaBeta(new_depth, new_ext, -beta, -alpha);
+                    }
                 }
-                UnmakeMove(m);
+                finally
+                {
+                    UnmakeMove(m);
+                }
                 if (score <= alpha)
                     continue;
                 best_move = m;
@@ -171,8 +195,14 @@ namespace RensaLio
                     continue;
                 }
                 legal++;
-                score = -Next.Quiesce(-beta, -alpha, false);
-                UnmakeMove(m);
+                try
+                {
+                    score = -Next.Quiesce(-beta, -alpha, false);
+                }
+                finally
+                {
+                    UnmakeMove(m);
+                }
                 if (score > alpha)
                 {
                     if (score >= beta)
