@@ -22,7 +22,7 @@ namespace RensaLio
 
                 public static string BookName {
                     get { return bookfile; }
-                    set { bookfile = value; }
+                    set { bookfile = value; close(); }
                 }
 
 		// the input stream, opened only with reading mode

@@ -18,7 +18,7 @@ namespace RensaLio
         /// <summary>Whether to skip the book this time: more often the lower the percentage.</summary>
         public static bool ReduceOpeningBookLookups()
         {
-            return rand.Next(100) >= SkillPercentage;
+            return rand.Next(200) < 100 - SkillPercentage;
         }
     }
 }
