@@ -178,7 +178,8 @@ namespace RensaLio
             bool in_check = InCheck();
             if (!in_check)
             {
-                score = Evaluate();
+                if (score == NO_SCORE)
+                    score = Evaluate();
                 if (score >= beta)
                     return beta;
                 if (score > alpha)
