@@ -83,4 +83,28 @@ public class OracleTests(OracleFolder oracles)
         Assert.Equal(Bound.Lower, fallback.bound);
         Assert.Equal(recogniser.score, fallback.score);
     }
+
+    private string Score(string fen, int depth)
+    {
+        using var engine = new Engine(oracles.Folder);
+        var lines = engine.Send("isready", "position fen " + fen, "go depth " + depth).ReadUntil("bestmove");
+        return lines.Last(l => l.Contains(" score ")).Split(" score ")[1].Split(" pv")[0];
+    }
+
+    [Fact]
+    public void AfterARestartTheSearchScoresKrkByTheTable()
+    {
+        var krk = new KRK(oracles.Folder);
+        Assert.True(krk.load());
+        int moves = (9999 - krk.probe((int)Square.e1, (int)Square.a1, (int)Square.e5, false) + 1) / 2;
+        Assert.Equal("mate " + moves, Score("8/8/8/4k3/8/8/8/R3K3 w - - 0 1", 8));
+    }
+
+    [Fact]
+    public void AfterARestartTheSearchScoresKpkWinsAsWonAndDrawsAsZero()
+    {
+        Assert.StartsWith("mate ", Score("3k4/8/3K4/3P4/8/8/8/8 w - - 0 1", 6));
+        Assert.StartsWith("mate -", Score("3k4/8/3K4/3P4/8/8/8/8 b - - 0 1", 6));
+        Assert.Equal("cp 0", Score("k7/8/8/8/P7/8/8/7K w - - 0 1", 6));
+    }
 }
