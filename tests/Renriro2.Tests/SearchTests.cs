@@ -106,10 +106,11 @@ public class SearchTests
     [Fact]
     public void MultiPVPrintsThreeLinesPerDepth()
     {
-        var lines = Go(Italian, "go depth 4", "setoption name MultiPV value 3");
+        var lines = Go(Italian, "go depth 5", "setoption name MultiPV value 3");
         foreach (int line in new[] { 1, 2, 3 })
-            Assert.Contains(lines, l => l.StartsWith("info multipv " + line + " depth 4 "));
-        Assert.Contains(BestMove(lines), LegalMoves(Italian));
+            Assert.Contains(lines, l => l.StartsWith("info multipv " + line + " depth 5 "));
+        // the answer is the first line's move, whichever order the lines came in
+        Assert.Equal(lines.Last(l => l.StartsWith("info multipv 1 ")).Split(" pv ")[1].Split(' ')[0], BestMove(lines));
     }
 
     [Fact]

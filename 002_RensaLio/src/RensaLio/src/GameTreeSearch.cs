@@ -138,9 +138,23 @@ namespace RensaLio
             return alpha;
         }
 
-        // A beta cutoff: killers and history for a quiet move, and the statistics.
+        // A beta cutoff: the statistics, and killers and history for a quiet move.
         private void CutOff(int m, int depth, int move_number)
         {
+            if (S.Stats != null)
+            {
+                S.Stats.AddBetaCutoff(depth, move_number);
+                if (m == HashMove)
+                    S.Stats.HashmoveCutoff();
+                else if (m == Killer1 && move_generator_state == MoveGeneratorState.KILLER_TWO)
+                    S.Stats.KillerOneCutoff();
+                else if (m == Killer2 && move_generator_state == MoveGeneratorState.GENERATE_NON_CAPTURES)
+                    S.Stats.KillerTwoCutoff();
+                if (expect_cut)
+                    S.Stats.CutNodeHit();
+                else
+                    S.Stats.AllNodeMiss();
+            }
             if (Move.IsNonCapture(m))
             {
                 if (m != Killer1)
@@ -150,19 +164,6 @@ namespace RensaLio
                 }
                 History.Add(m, depth);
             }
-            if (S.Stats == null)
-                return;
-            S.Stats.AddBetaCutoff(depth, move_number);
-            if (m == HashMove)
-                S.Stats.HashmoveCutoff();
-            else if (m == Killer1 && move_generator_state > MoveGeneratorState.KILLER_ONE && move_generator_state <= MoveGeneratorState.GENERATE_NON_CAPTURES)
-                S.Stats.KillerOneCutoff();
-            else if (m == Killer2 && move_generator_state == MoveGeneratorState.GENERATE_NON_CAPTURES)
-                S.Stats.KillerTwoCutoff();
-            if (expect_cut)
-                S.Stats.CutNodeHit();
-            else
-                S.Stats.AllNodeMiss();
         }
 
         /// <summary>Captures (ordered and pruned by SEE), checks at the first ply, all evasions in check.</summary>

@@ -4,13 +4,15 @@ namespace RensaLio
 {
     /// <summary>
     /// The principal variation as a triangular table: row ply holds the best line found from that ply on.
-    /// The best and ponder move of the last line found at the root outlive Clear().
+    /// The best and ponder move of the best root line shown since Clear() (by GetPV, with its score)
+    /// outlive Clear(): with MultiPV the lines come in any order.
     /// </summary>
     public class PV
     {
         private readonly int[][] line;
         private readonly int[] length;
-        private int best_move, ponder_move;
+        private int best_move, ponder_move, line_move, line_ponder_move;
+        private int best_score = int.MinValue;
 
         public PV(int size)
         {
@@ -25,6 +27,7 @@ namespace RensaLio
         {
             for (int i = 0; i < length.Length; i++)
                 length[i] = i;
+            best_score = int.MinValue;
         }
 
         /// <summary>Empties the row of a node that is entered.</summary>
@@ -50,14 +53,25 @@ namespace RensaLio
             length[ply] = below > ply + 1 ? below : ply + 1;
             if (ply == 0)
             {
-                best_move = move;
-                ponder_move = length[0] > 1 ? line[0][1] : 0;
+                line_move = move;
+                line_ponder_move = length[0] > 1 ? line[0][1] : 0;
+                if (best_move == 0)
+                {
+                    best_move = line_move;
+                    ponder_move = line_ponder_move;
+                }
             }
         }
 
-        /// <summary>The root line as " m1 m2 ...".</summary>
+        /// <summary>The root line as " m1 m2 ..."; with the best score so far it becomes the best line.</summary>
         public string GetPV(int score)
         {
+            if (score > best_score)
+            {
+                best_score = score;
+                best_move = line_move;
+                ponder_move = line_ponder_move;
+            }
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < length[0]; i++)
                 sb.Append(' ').Append(Move.ToString(line[0][i]));
