@@ -102,6 +102,12 @@ namespace RensaLio
             return Board.IsAttacked(Board.King[Us], Us ^ 1);
         }
 
+        // The enemy men that give check.
+        private ulong Checkers()
+        {
+            return Board.AttacksTo(Board.King[Us], Board.All) & Board.Occupied[Us ^ 1];
+        }
+
         /// <summary>
         /// Plays the move on the board and fills Next. Returns false when the mover's king is
         /// left in check or castles out of or through check (unless known_legal); the move
@@ -336,7 +342,7 @@ namespace RensaLio
                     case MoveGeneratorState.START_ALPHA_BETA:
                     case MoveGeneratorState.HASH_MOVE:
                         move_count = move_index = losing_count = losing_index = 0;
-                        checkers = Board.AttacksTo(Board.King[Us], Board.All) & Board.Occupied[Us ^ 1];
+                        checkers = Checkers();
                         move_generator_state = checkers != 0 ? MoveGeneratorState.EVADE_GENERATE : MoveGeneratorState.GENERATE_CAPTURES;
                         if (IsPseudoLegal(HashMove))
                             return HashMove;
@@ -382,7 +388,7 @@ namespace RensaLio
                         break;
                     case MoveGeneratorState.Q_START:
                         HashMove = 0;
-                        checkers = Board.AttacksTo(Board.King[Us], Board.All) & Board.Occupied[Us ^ 1];
+                        checkers = Checkers();
                         move_generator_state = checkers != 0 ? MoveGeneratorState.Q_EVADE_GENERATE : MoveGeneratorState.Q_GENERATE_CAPTURES;
                         break;
                     case MoveGeneratorState.Q_GENERATE_CAPTURES:

@@ -54,9 +54,12 @@ namespace RensaLio
             }
         }
 
+        // the opening and endgame sums of each colour, reused by every Evaluate() of this node
+        private readonly int[] opening = new int[2], endgame = new int[2];
+
         public int Evaluate()
         {
-            int[] opening = new int[2], endgame = new int[2];
+            opening[0] = opening[1] = 0;
             int phase = 0;
             for (int color = 0; color < 2; color++)
             {
@@ -81,12 +84,21 @@ namespace RensaLio
             endgame[0] += pawns.Endgame;
             PassedPawns(0, pawns.WhitePassed, pawns.BlackPassed, opening, endgame);
             PassedPawns(1, pawns.BlackPassed, pawns.WhitePassed, opening, endgame);
-            short[] white_shelter = { pawns.WQueenSide, pawns.WCenter, pawns.WKingSide };
-            short[] black_shelter = { pawns.BQueenSide, pawns.BCenter, pawns.BKingSide };
-            opening[0] -= white_shelter[PawnEvaluation.KingPlacementIndex[Board.King[0]]];
-            opening[1] -= black_shelter[PawnEvaluation.KingPlacementIndex[Board.King[1]]];
+            opening[0] -= Shelter(Board.King[0], pawns.WQueenSide, pawns.WCenter, pawns.WKingSide);
+            opening[1] -= Shelter(Board.King[1], pawns.BQueenSide, pawns.BCenter, pawns.BKingSide);
             int score = Evaluation.PhaseConvert(phase, opening[0] - opening[1], endgame[0] - endgame[1]);
             return (WTM ? score : -score) + Evaluation.SideToMoveBonus;
+        }
+
+        // The shelter and storm value of the side of the board the king stands on.
+        private static int Shelter(int king, short queen_side, short center, short king_side)
+        {
+            switch (PawnEvaluation.KingPlacementIndex[king])
+            {
+                case 0: return queen_side;
+                case 1: return center;
+                default: return king_side;
+            }
         }
 
         // Mobility, rooks on open files and the attack on the enemy king of one colour.

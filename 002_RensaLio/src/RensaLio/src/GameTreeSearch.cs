@@ -6,7 +6,6 @@ namespace RensaLio
     /// </summary>
     public partial class GameTree
     {
-        private const int INFINITY = 20000;
         private const int MAX_PLY = 120;
         private bool expect_cut;
 
@@ -67,7 +66,7 @@ namespace RensaLio
             if (Recognise(alpha, beta, out score))
                 return score;
 
-            bool in_check = Board.IsAttacked(Board.King[us], them);
+            bool in_check = InCheck();
             if (!pv_node && !in_check && depth >= 2 && Ply > 1 && beta < 9000 && Move.From(Previous.move) != Move.To(Previous.move)
                 && (Board.Occupied[us] & ~Board.Pieces[us][1] & ~Board.Pieces[us][6]) != 0)
             {

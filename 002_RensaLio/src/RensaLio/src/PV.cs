@@ -50,7 +50,7 @@ namespace RensaLio
             int below = ply + 1 < length.Length ? length[ply + 1] : ply + 1;
             for (int i = ply + 1; i < below; i++)
                 line[ply][i] = line[ply + 1][i];
-            length[ply] = below > ply + 1 ? below : ply + 1;
+            length[ply] = below;
             if (ply == 0)
             {
                 line_move = move;
