@@ -114,6 +114,20 @@ public class SearchTests
     }
 
     [Fact]
+    public void MultiPVPonderMoveIsTheReplyOfItsOwnFirstLine()
+    {
+        using var engine = new Engine();
+        engine.Send("setoption name OwnBook value false", "setoption name Ponder value true", "isready", Italian, "go depth 5");
+        engine.ReadUntil("bestmove");
+        const string position = "position startpos moves d2d4 d7d5";
+        engine.Send("setoption name MultiPV value 3", position, "go depth 5");
+        var lines = engine.ReadUntil("bestmove");
+        string[] best = lines[^1].Split(' ');
+        Assert.Equal(lines.Last(l => l.StartsWith("info multipv 1 ")).Split(" pv ")[1].Split(' ')[..2], new[] { best[1], best[3] });
+        Assert.Contains(best[3], LegalMoves(position + " " + best[1]));
+    }
+
+    [Fact]
     public void ShowRefutationsNamesTheRefutingReply()
     {
         var lines = Go(Italian, "go depth 8", "setoption name UCI_ShowRefutations value true");

@@ -617,6 +617,7 @@ namespace RensaLio
 					DisplayMultiPV();
 
 					best_move = root_moves[0];
+					ponder_move = pv.GetPonderMove();
 					best_move_val = MultiPVData[0].score;
 					alpha = MultiPVData[MultiPV - 1].score;
 				}
@@ -707,6 +708,7 @@ namespace RensaLio
                 Time.OnlyOneLegalMove();
                 
             best_move = root_moves[0]; // Set to some legal move - just in case
+            ponder_move = 0;
         }
         public void CRAAAPFindLegalMoves(ArrayList moves, ArrayList epds)
         {
