@@ -67,6 +67,14 @@ public class EvaluationTests
         Assert.False(node.UseRecogniserResult(Result(Bound.Upper, -50), -100, 100, out _));
         // Fail searches on
         Assert.False(node.UseRecogniserResult(Result(Bound.Fail, 0), -100, 100, out _));
+        // two pieces on h1, h2 and the lone king to move: an upper bound, unless it stands next to a piece
+        Func<int, int, int, int, bool, RecogniserResult>[] recognisers = [Recognisers.KQQK, Recognisers.KQRK, Recognisers.KQBK,
+            Recognisers.KQNK, Recognisers.KQPK, Recognisers.KRRK, Recognisers.KRBK, Recognisers.KRNK, Recognisers.KRPK];
+        foreach (var recogniser in recognisers)
+        {
+            Assert.Equal(Bound.Upper, recogniser((int)Square.a1, (int)Square.h1, (int)Square.h2, (int)Square.e5, false).bound);
+            Assert.Equal(Bound.Fail, recogniser((int)Square.a1, (int)Square.h1, (int)Square.h2, (int)Square.g3, false).bound);
+        }
     }
 
     private static List<string> Go(string position, string go)

@@ -489,7 +489,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wq1) >= 1 || distance(bk, wq2) >= 1)
+                if (distance(bk, wq1) == 1 || distance(bk, wq2) == 1)
                 {
                     /* the queens are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -542,7 +542,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wq) >= 1 || distance(bk, wr) >= 1)
+                if (distance(bk, wq) == 1 || distance(bk, wr) == 1)
                 {
                     /* the queen & rook are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -595,7 +595,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wq) >= 1 || distance(bk, wb) >= 1)
+                if (distance(bk, wq) == 1 || distance(bk, wb) == 1)
                 {
                     /* the queen & bishop are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -648,7 +648,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wq) >= 1 || distance(bk, wn) >= 1)
+                if (distance(bk, wq) == 1 || distance(bk, wn) == 1)
                 {
                     /* the queen & knight are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -702,7 +702,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wq) >= 1 || distance(bk, wp) >= 1)
+                if (distance(bk, wq) == 1 || distance(bk, wp) == 1)
                 {
                     /* the queen & pawn are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -755,7 +755,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wr1) >= 1 || distance(bk, wr2) >= 1)
+                if (distance(bk, wr1) == 1 || distance(bk, wr2) == 1)
                 {
                     /* the rooks are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -808,7 +808,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wr) >= 1 || distance(bk, wb) >= 1)
+                if (distance(bk, wr) == 1 || distance(bk, wb) == 1)
                 {
                     /* the rooks sn bishop are supposed to protect each other so they can't give a check*/
                     ret.bound = Bound.Fail;
@@ -861,7 +861,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wr) >= 1 || distance(bk, wn) >= 1)
+                if (distance(bk, wr) == 1 || distance(bk, wn) == 1)
                 {
                     /* the rook & knights are supposed to protect each other so
                      * they can't give a check
@@ -917,7 +917,7 @@ namespace RensaLio
 
             if (!white_to_move)
             {
-                if (distance(bk, wr) >= 1 || distance(bk, wp) >= 1)
+                if (distance(bk, wr) == 1 || distance(bk, wp) == 1)
                 {
                     /* the rook & pawn are supposed to protect each other so
                      * they can't give a check
