@@ -33,7 +33,7 @@ namespace RensaLio
                 || black_king == queen
                 || Recognisers.distance(white_king, black_king) == 1)
             {
-                return -2;
+                return ILLEGAL;
             }
 
             // with white to move, the black king must not be in check
@@ -42,7 +42,7 @@ namespace RensaLio
                 if ((BitBoard.UNHINDERED_MOVES[5][queen] & BitBoard.SQUARES_ULONG[black_king]) != 0 &&
                     (BitBoard.PATH[queen][black_king] & BitBoard.SQUARES_ULONG[white_king]) == 0)
                 {
-                    return -2;
+                    return ILLEGAL;
                 }
             }
             else
@@ -54,7 +54,7 @@ namespace RensaLio
                 }
             }
 
-            return -1;
+            return UNKNOWN;
         }
 
         protected override void generate_white_moves(int index,

@@ -25,7 +25,7 @@ namespace RensaLio
             if (king == rook || king == opp_king || rook == opp_king ||
                 Recognisers.distance(king, opp_king) == 1)
             {
-                return -2;
+                return ILLEGAL;
             }
 
             if (white_to_move)
@@ -33,10 +33,10 @@ namespace RensaLio
                 if (((BitBoard.UNHINDERED_MOVES[4][rook] & BitBoard.SQUARES_ULONG[opp_king]) != 0 &&
                     (BitBoard.PATH[rook][opp_king] & BitBoard.SQUARES_ULONG[king]) == 0))
                 {
-                    return -2;
+                    return ILLEGAL;
                 }
 
-                return -1;
+                return UNKNOWN;
             }
             else
             {
@@ -46,7 +46,7 @@ namespace RensaLio
                     return result.score;
                 }
 
-                return -1;
+                return UNKNOWN;
             }
         }
 

@@ -23,68 +23,68 @@ namespace RensaLio
 
             // auxiliary values
             int count = 0;
-            int index = 0;
+            int no_pawn_score = 0;
             ulong bits = 0UL;
             ulong open = 0UL;
 
             // A side without any pawns is penalized.
-            if (white == 0) index -= 75;
-            if (black == 0) index += 75;
+            if (white == 0) no_pawn_score -= Evaluation.NO_PAWN_PENALTY;
+            if (black == 0) no_pawn_score += Evaluation.NO_PAWN_PENALTY;
 
             // count doubled pawns
             count = BitBoard.PopCount(FindDoubled(white));
-            score -= 5 * count;
-            scoreEG -= 10 * count;
+            score -= Evaluation.DOUBLED_PAWN_PENALTY_OPENING * count;
+            scoreEG -= Evaluation.DOUBLED_PAWN_PENALTY_ENDGAME * count;
 
             count = BitBoard.PopCount(FindDoubled(black));
-            score += 5 * count;
-            scoreEG += 10 * count;
+            score += Evaluation.DOUBLED_PAWN_PENALTY_OPENING * count;
+            scoreEG += Evaluation.DOUBLED_PAWN_PENALTY_ENDGAME * count;
 
             // isolated pawns, white pawns.
             bits = FindIsolani(white);
             open = FindOpenWhite(white, black);
             // open isolani
             count = BitBoard.PopCount(bits & open);
-            score -= 20 * count;
-            scoreEG -= 10 * count;
+            score -= Evaluation.ISOLATED_OPEN_PAWN_PENALTY_OPENING * count;
+            scoreEG -= Evaluation.ISOLATED_OPEN_PAWN_PENALTY_ENDGAME * count;
 
             // semi-open isolani
             count = BitBoard.PopCount(bits & ~open);
-            score -= 5 * count;
-            scoreEG -= 10 * count;
+            score -= Evaluation.ISOLATED_PAWN_PENALTY_OPENING * count;
+            scoreEG -= Evaluation.ISOLATED_PAWN_PENALTY_ENDGAME * count;
 
             // Black isolani
             ulong Blackbits = FindIsolani(black);
             ulong Blackopen = FindOpenBlack(white, black);
             count = BitBoard.PopCount(Blackbits & Blackopen);
-            score += 20 * count;
-            scoreEG += 10 * count;
+            score += Evaluation.ISOLATED_OPEN_PAWN_PENALTY_OPENING * count;
+            scoreEG += Evaluation.ISOLATED_OPEN_PAWN_PENALTY_ENDGAME * count;
 
             count = BitBoard.PopCount(Blackbits & ~Blackopen);
-            score += 5 * count;
-            scoreEG += 10 * count;
+            score += Evaluation.ISOLATED_PAWN_PENALTY_OPENING * count;
+            scoreEG += Evaluation.ISOLATED_PAWN_PENALTY_ENDGAME * count;
 
             // Backwards
             // Pure backwards
 
             ulong Whitebackw = FindBackwardsWhite(white, black) & ~bits;
             count = BitBoard.PopCount(Whitebackw & open);
-            score -= 20 * count;
-            scoreEG -= 8 * count;
+            score -= Evaluation.BACKWARDS_OPEN_PAWN_PENALTY_OPENING * count;
+            scoreEG -= Evaluation.BACKWARDS_OPEN_PAWN_PENALTY_ENDGAME * count;
 
             count = BitBoard.PopCount(Whitebackw & ~open);
-            score -= 10 * count;
-            scoreEG -= 8 * count;
+            score -= Evaluation.BACKWARDS_PAWN_PENALTY_OPENING * count;
+            scoreEG -= Evaluation.BACKWARDS_PAWN_PENALTY_ENDGAME * count;
 
             // Black backwards
             ulong Blackbackw = FindBackwardsBlack(white, black) & ~Blackbits;
             count = BitBoard.PopCount(Blackbackw & Blackopen);
-            score += 20 * count;
-            scoreEG += 8 * count;
+            score += Evaluation.BACKWARDS_OPEN_PAWN_PENALTY_OPENING * count;
+            scoreEG += Evaluation.BACKWARDS_OPEN_PAWN_PENALTY_ENDGAME * count;
 
             count = BitBoard.PopCount(Blackbackw & ~Blackopen);
-            score += 10 * count;
-            scoreEG += 8 * count;
+            score += Evaluation.BACKWARDS_PAWN_PENALTY_OPENING * count;
+            scoreEG += Evaluation.BACKWARDS_PAWN_PENALTY_ENDGAME * count;
 
             // Passers
 
@@ -138,8 +138,8 @@ namespace RensaLio
             entry.BQueenSide += WhiteStorm(white >> 5);
 
             // sum final results.
-            score += index;
-            scoreEG += index;
+            score += no_pawn_score;
+            scoreEG += no_pawn_score;
 
             entry.Opening = (short)score;
             entry.Endgame = (short)scoreEG;

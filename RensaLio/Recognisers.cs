@@ -248,7 +248,7 @@ namespace RensaLio
                 {
                     if ((wkc & BitBoard.SQUARES_ULONG[opp_king]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                     }
 
                     return ret;
@@ -340,7 +340,7 @@ namespace RensaLio
                     ret.bound = Bound.Exact;
                     if ((white_moves & BitBoard.SQUARES_ULONG[opp_king]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                     }
                     else
                     {
@@ -413,7 +413,7 @@ namespace RensaLio
                     ret.bound = Bound.Exact;
                     if ((white_moves & BitBoard.SQUARES_ULONG[opp_king]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                     }
                     else
                     {
@@ -464,7 +464,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -517,7 +517,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -570,7 +570,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -623,7 +623,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -676,7 +676,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -730,7 +730,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -783,7 +783,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -836,7 +836,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -891,7 +891,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -947,7 +947,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }
@@ -1024,7 +1024,7 @@ namespace RensaLio
                     /* mate */
                     if ((whiteMoves & BitBoard.SQUARES_ULONG[bk]) != 0)
                     {
-                        ret.score = -9999;
+                        ret.score = Evaluation.MATE;
                         ret.bound = Bound.Exact;
                         return ret;
                     }

@@ -164,7 +164,7 @@ namespace RensaLio {
         }
 
         private void calculateTimeToSearch(int time_left, int time_inc, int moves_left) {
-            int time_avail_real = (time_left * 95 / NPS_REPORT_DEFAULT) - SAFETY_MARGIN_MS; // 5 seconds safety (slow gui,network!)
+            int time_avail_real = (time_left * 95 / 100) - SAFETY_MARGIN_MS; // 5 seconds safety (slow gui,network!)
             if (time_avail_real <= 0) {
                 ms_to_search = 0;
                 max_ms_to_search = 0;
