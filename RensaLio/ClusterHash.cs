@@ -20,7 +20,7 @@ namespace RensaLio
 
             public void Clear()
             {
-                zobristKey = (UInt64)0;
+                zobristKey = 0;
                 depth = NoDepth;
                 val = 0;
                 bestMove = 0;
@@ -67,7 +67,7 @@ namespace RensaLio
             for (int i = 0; i < data.Length; i++)
                 data[i].Clear();
 
-            Size = (UInt64)0;
+            Size = 0;
             Lookups = 0;
             Hits = 0;
         }
@@ -77,8 +77,8 @@ namespace RensaLio
             unchecked
             {
                 UInt64 bytes = ((UInt64)mbs * 1024 * 1024);
-                UInt64 une = (UInt64)System.Runtime.InteropServices.Marshal.SizeOf(new Entry());
-                UInt64 size = bytes / une;
+                UInt64 entry_size = (UInt64)System.Runtime.InteropServices.Marshal.SizeOf(new Entry());
+                UInt64 size = bytes / entry_size;
                 size |= (size >> 1);
                 size |= (size >> 2);
                 size |= (size >> 4);
@@ -223,7 +223,7 @@ namespace RensaLio
             }
             // kein Platz gefunden, ersetze Index
 
-            if (data[replaceIndex].zobristKey == (UInt64)0)
+            if (data[replaceIndex].zobristKey == 0)
                 ++Size;
 
             data[replaceIndex].zobristKey = zkey;

@@ -333,9 +333,9 @@ namespace RensaLio
         protected int convert_sbyte_to_int(sbyte b)
         {
             if (b > 10) // mate
-                return (int)(b + 9900);
+                return b + 9900;
             if (b < -10) // mated
-                return (int)(b - 9900);
+                return b - 9900;
             return 0;
         }
 
@@ -372,7 +372,7 @@ namespace RensaLio
                     WHITE_TO_MOVE = new sbyte[MAX_INDEX];
                     for (int i = 0; i < WHITE_TO_MOVE.Length; i++)
                     {
-                        WHITE_TO_MOVE[i] = (sbyte)reader.ReadSByte();
+                        WHITE_TO_MOVE[i] = reader.ReadSByte();
                     }
                     reader.Close();
                 }
@@ -386,7 +386,7 @@ namespace RensaLio
                         BLACK_TO_MOVE = new sbyte[MAX_INDEX];
                         for (int i = 0; i < BLACK_TO_MOVE.Length; i++)
                         {
-                            BLACK_TO_MOVE[i] = (sbyte)reader.ReadSByte();
+                            BLACK_TO_MOVE[i] = reader.ReadSByte();
                         }
                         reader.Close();
                     }

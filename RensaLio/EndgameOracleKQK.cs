@@ -64,7 +64,7 @@ namespace RensaLio
             int white_king = 0;
             int black_king = 0;
             int queen = 0;
-            byte[] white_queen_moves = new byte[64];
+            byte[] squares = new byte[64];
             int count = 0;
             int i;
 
@@ -74,11 +74,11 @@ namespace RensaLio
             scores_index = 0;
 
             ulong queen_moves = make_queen_moves(white_king, queen);
-            BitBoard.getSquares(queen_moves, white_queen_moves, ref count);
+            BitBoard.getSquares(queen_moves, squares, ref count);
 
             for (i = 0; i < count; i++)
             {
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(white_king, white_queen_moves[i], black_king);
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(white_king, squares[i], black_king);
             }
 
             // now generate all white king moves
@@ -91,10 +91,10 @@ namespace RensaLio
             white_king_moves &= ~BitBoard.SQUARES_ULONG[queen];
 
             // now process the moves
-            BitBoard.getSquares(white_king_moves, white_queen_moves, ref count);
+            BitBoard.getSquares(white_king_moves, squares, ref count);
             for (i = 0; i < count; i++)
             {
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(white_queen_moves[i], queen, black_king);
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(squares[i], queen, black_king);
             }
         }
 
@@ -105,9 +105,6 @@ namespace RensaLio
             int white_king = 0;
             int black_king = 0;
             int queen = 0;
-            int new_white_king = 0;
-            int new_black_king = 0;
-            int new_queen = 0;
             byte[] black_king_moves = new byte[64];
             int count = 0;
 
@@ -128,10 +125,7 @@ namespace RensaLio
 
             for (int i = 0; i < count; i++)
             {
-                new_white_king = white_king;
-                new_queen = queen;
-                new_black_king = black_king_moves[i];
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(new_white_king, new_queen, new_black_king);
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(white_king, queen, black_king_moves[i]);
             }
         }
 

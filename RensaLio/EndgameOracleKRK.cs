@@ -54,39 +54,38 @@ namespace RensaLio
         protected override void generate_white_moves(int index, int[] moves, ref int moves_index, int[] scores, ref int scores_index)
         {
             int king = 0, rook = 0, opp_king = 0;
-            byte[] a = new byte[64];
-            int aindex = 0;
+            byte[] squares = new byte[64];
+            int count = 0;
 
             index_to_position_3_men_pawnless_462(index, ref king, ref rook, ref opp_king);
             moves_index = 0;
             ulong movements = this.make_rook_moves(king, rook);
-            BitBoard.getSquares(movements, a, ref aindex);
-            for (int i = 0; i < aindex; i++)
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(king, a[i], opp_king);
+            BitBoard.getSquares(movements, squares, ref count);
+            for (int i = 0; i < count; i++)
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(king, squares[i], opp_king);
             movements = BitBoard.UNHINDERED_MOVES[6][king];
             movements &= ~BitBoard.UNHINDERED_MOVES[6][opp_king];
             movements &= ~BitBoard.SQUARES_ULONG[rook];
-            BitBoard.getSquares(movements, a, ref aindex);
-            for (int i = 0; i < aindex; i++)
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(a[i], rook, opp_king);
+            BitBoard.getSquares(movements, squares, ref count);
+            for (int i = 0; i < count; i++)
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(squares[i], rook, opp_king);
         }
 
         protected override void generate_black_moves(int index, int[] moves, ref int moves_index, int[] scores, ref int scores_index)
         {
-            int lastKing = 0, lastRook = 0, lastOppKing = 0, king = 0, oppKing = 0, rook = 0;
-            byte[] xs = new byte[64];
-            int xsindex = 0;
+            int lastKing = 0, lastRook = 0, lastOppKing = 0;
+            byte[] squares = new byte[64];
+            int count = 0;
 
             index_to_position_3_men_pawnless_462(index, ref lastKing, ref lastRook, ref lastOppKing);
             ulong rookMovements = this.make_rook_moves(lastKing, lastRook);
             ulong movements = BitBoard.UNHINDERED_MOVES[6][lastOppKing];
             movements &= ~BitBoard.UNHINDERED_MOVES[6][lastKing];
             movements &= ~(rookMovements);
-            BitBoard.getSquares(movements, xs, ref xsindex);
-            for (int x = 0; x < xsindex; x++)
+            BitBoard.getSquares(movements, squares, ref count);
+            for (int i = 0; i < count; i++)
             {
-                king = lastKing; rook = lastRook; oppKing = xs[x];
-                moves[moves_index++] = position_to_index_3_men_pawnless_462(king, rook, oppKing);
+                moves[moves_index++] = position_to_index_3_men_pawnless_462(lastKing, lastRook, squares[i]);
             }
         }
 

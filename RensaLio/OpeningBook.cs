@@ -148,7 +148,7 @@ namespace RensaLio
 					{
 						sum += entry.Points;
 						if (rand.Next(sum) < entry.Points)
-							move = (int)entry.Move;
+							move = entry.Move;
 					}
 					position++;
 				}

@@ -15,8 +15,8 @@ namespace RensaLio
             unchecked
             {
                 UInt64 bytes = ((UInt64)mbs * 1024 * 1024);
-                UInt64 une = (UInt64)System.Runtime.InteropServices.Marshal.SizeOf(new PawnHashEntry());
-                UInt64 size = bytes / une;
+                UInt64 entry_size = (UInt64)System.Runtime.InteropServices.Marshal.SizeOf(new PawnHashEntry());
+                UInt64 size = bytes / entry_size;
                 size |= (size >> 1);
                 size |= (size >> 2);
                 size |= (size >> 4);
@@ -76,7 +76,7 @@ namespace RensaLio
         public void Write(UInt64 zkey, PawnHashEntry entry)
         {
             UInt64 key_value = getKeyValue(zkey);
-            if (table[key_value].ZobristPawnKey == (UInt64)0)
+            if (table[key_value].ZobristPawnKey == 0)
                 ++Size;
 
             table[key_value] = entry;
@@ -86,7 +86,7 @@ namespace RensaLio
         {
             for (int i = 0; i < table.Length; i++)
                 table[i].Clear();
-            Size = (UInt64)0;
+            Size = 0;
         }
 
         public int getHashFull()

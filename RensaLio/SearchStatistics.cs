@@ -45,7 +45,7 @@ namespace RensaLio
 
         private double BetaCuttoffAverageMoveNumber(int depth)
         {
-            return (double)beta_sums[depth] / (double)beta_cutoffs[depth];
+            return (double)beta_sums[depth] / beta_cutoffs[depth];
         }
 
         public void NodesSearched(int depth, long nodes)
@@ -56,9 +56,7 @@ namespace RensaLio
 
         private double BranchingFactor(int depth)
         {
-            double branching_factor;
-            branching_factor = (double)nodes_searched[depth] / (double)nodes_searched[depth - 1];
-            return branching_factor;
+            return (double)nodes_searched[depth] / nodes_searched[depth - 1];
         }
 
         public void HashmoveCutoff() { ++hashmove_cutoffs; }
@@ -100,7 +98,7 @@ namespace RensaLio
             {
                 dumps.Add(String.Format("info string Total   - First move {0:##.##}% - Move average {1:#.##}",
                     first * 100.0 / cutoffs,
-                    (double)sum / (double)cutoffs));
+                    (double)sum / cutoffs));
             }
         }
 

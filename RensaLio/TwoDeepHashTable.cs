@@ -80,14 +80,14 @@ namespace RensaLio
 
             if(__data[key].one_zobristKey == zkey && __data[key].one_depth >= depth)
             {
-                val = (int)(__data[key].one_val);
+                val = __data[key].one_val;
                 flag = toFLAG(__data[key].one_flags);
                 hashMove = __data[key].one_bestMove;
             }
             else
                 if (__data[key].two_zobristKey == zkey && __data[key].two_depth >= depth)
                 {
-                    val = (int)(__data[key].two_val);
+                    val = __data[key].two_val;
                     flag = toFLAG(__data[key].two_flags);
                     hashMove = __data[key].two_bestMove;
                 }
