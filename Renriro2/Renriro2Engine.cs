@@ -30,7 +30,7 @@ namespace Renriro2
 					}
 					else
 					{
-						System.Threading.Thread.Sleep(100);
+						handleMessageFromGUI("quit"); // standard input is closed: leave as on quit
 					}
 				}
 			}
