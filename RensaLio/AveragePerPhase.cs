@@ -27,6 +27,7 @@ namespace RensaLio
 		{
 			foreach (var avg in averages)
 				avg.Clear();
+			all.Clear();
 		}
 
 		public override string ToString()

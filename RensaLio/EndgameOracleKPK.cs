@@ -93,9 +93,10 @@ namespace RensaLio
                 ulong sq_bp = BitBoard.SQUARES_ULONG[bp];
                 ulong bmoves = BitBoard.UNHINDERED_MOVES[(int)ChessPiece.KING][bk];
 
-                if (((bmoves | sq_bp) & wmoves) == wmoves)
+                if (((bmoves | sq_bp) & wmoves) == wmoves
+                    && ((sq_bp >> 8) & (BitBoard.SQUARES_ULONG[wk] | sq_bk)) != 0UL)
                 {
-                    return DRAW;
+                    return DRAW; // stalemate: no king move, and the pawn is blocked
                 }
             }
 
